@@ -1,4 +1,3 @@
-using WooTalk.Data;
 using WooTalk.ViewModel;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

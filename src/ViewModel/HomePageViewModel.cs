@@ -1,11 +1,9 @@
-using FFImageLoading;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using WooTalk.Model;
-using WooTalk.Pages;
 using WooTalk.Controls;
 using Firebase.Database;
 using Firebase.Database.Query;
