@@ -264,8 +264,8 @@ namespace WooTalk.ViewModel
         public async Task<List<Person>> GetOnlineUsers()
         {
             var user = (await firebase
-              .Child("Users").Child("Status")
-              .OnceAsync<Person>()).Select(item => new Person
+              .Child("Users")
+              .OnceAsync<Person>()).Where(item => item.Object.Status == "O").Select(item => new Person
               {
                   Name = item.Object.Name,
                   Id = item.Object.Id,

@@ -7,6 +7,7 @@ using System.Net;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace CloudServer
@@ -82,7 +83,7 @@ namespace CloudServer
             switch (method)
             {
                 case "GET":
-                    return (last == null ? tree : parent[last])?.ToString() ?? "null";
+                    return (last == null ? tree : parent[last])?.ToString(Formatting.Indented) ?? "null";
                 case "PUT":
                     parent[last] = JToken.Parse(body);
                     return body;

@@ -77,8 +77,12 @@ namespace Phone
             DependencyService.RegisterSingleton<IDeserializer>(this);
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) =>
             {
-                alert = args;
-                Changed();
+                // A test may have started a newer phone; its alerts are not this one's.
+                if (Application.Current == app)
+                {
+                    alert = args;
+                    Changed();
+                }
             });
             OnMain(() => app = new WooTalk.App());
             app.PropertyChanged += (sender, e) =>
@@ -130,10 +134,13 @@ namespace Phone
 
         void Changed()
         {
-            if (!busy)
+            BeginInvokeOnMainThread(() =>
             {
-                Output(Screen());
-            }
+                if (!busy)
+                {
+                    Output(Draw());
+                }
+            });
         }
 
         /// <summary>The page on top, made ready to send its alerts.</summary>

@@ -65,16 +65,36 @@ namespace WooTalk.Tests
             WaitForScreen("[Start]");
         }
 
-        /// <summary>A node of the CloudServer's tree, read as a client would.</summary>
-        protected JToken Read(string path)
+        /// <summary>A request to the CloudServer, as another phone would make it; answers its JSON.</summary>
+        protected JToken Send(HttpMethod method, string path, object value = null)
         {
-            return JToken.Parse(http.GetStringAsync(serverUrl + path + ".json").Result);
+            var request = new HttpRequestMessage(method, serverUrl + path + ".json");
+            if (value != null)
+            {
+                request.Content = new StringContent(JToken.FromObject(value).ToString(), Encoding.UTF8);
+            }
+            return JToken.Parse(http.Send(request).Content.ReadAsStringAsync().Result);
         }
 
-        protected string Post(string path, object value)
+        protected JToken Read(string path)
         {
-            var answer = http.PostAsync(serverUrl + path + ".json", new StringContent(JToken.FromObject(value).ToString(), Encoding.UTF8)).Result;
-            return (string)JObject.Parse(answer.Content.ReadAsStringAsync().Result)["name"];
+            return Send(HttpMethod.Get, path);
+        }
+
+        /// <summary>The rooms on the CloudServer, by key.</summary>
+        protected JObject Rooms()
+        {
+            return Read("Rooms") as JObject ?? new JObject();
+        }
+
+        /// <summary>Alice logs in and her search joins the room that a partner has opened.</summary>
+        protected string JoinOpenRoom()
+        {
+            var key = (string)Send(HttpMethod.Post, "Rooms", new { RoomID = Guid.NewGuid(), Status = "Open", User1 = "partner", User2 = "" })["name"];
+            LogIn("Alice");
+            phone.Do("tap Start");
+            WaitForScreen("== ChatPage");
+            return key;
         }
     }
 }
