@@ -43,7 +43,7 @@ namespace WooTalk.Controls
                     content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                     // .Result blocks until the response arrives. Network errors fall to the catch
                     // and return false, the same as a non-success status.
-                    var response = _client.PostAsync("https://onesignal.com/api/v1/notifications", content).Result;
+                    var response = _client.PostAsync(Environment.GetEnvironmentVariable("ONESIGNAL_API_URL") ?? "https://onesignal.com/api/v1/notifications", content).Result;
 
                     if (response.IsSuccessStatusCode)
                     {

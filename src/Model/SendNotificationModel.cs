@@ -26,7 +26,7 @@ namespace WooTalk.Model
             get { return _large_icon; }
             set
             {
-                _large_icon = _large_icon;
+                _large_icon = value;
 
             }
 
@@ -37,7 +37,7 @@ namespace WooTalk.Model
             get { return _title; }
             set
             {
-                _title = _title;
+                _title = value;
 
             }
 

@@ -1,6 +1,8 @@
 // Stand-in for the outside servers that WooTalk talks to, on 127.0.0.1: the Firebase Realtime
-// Database's REST API, over one JSON tree held in memory. Start: dotnet run -- <port>
+// Database's REST API, over one JSON tree held in memory, and OneSignal's notifications endpoint,
+// which prints each notification. Start: dotnet run -- <port>
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -17,6 +19,9 @@ namespace CloudServer
         readonly HttpListener listener = new HttpListener();
         readonly JObject tree = new JObject();
         long lastKey;
+
+        /// <summary>The notifications that have arrived, in order.</summary>
+        public readonly List<JObject> Notifications = new List<JObject>();
 
         public static void Main(string[] args)
         {
@@ -49,7 +54,7 @@ namespace CloudServer
                 }
                 catch (Exception ex)
                 {
-                    context.Response.StatusCode = 400;
+                    context.Response.StatusCode = ex is KeyNotFoundException ? 404 : 400;
                     answer = new JObject { ["error"] = ex.Message }.ToString();
                 }
                 var bytes = Encoding.UTF8.GetBytes(answer);
@@ -65,6 +70,16 @@ namespace CloudServer
         /// </summary>
         string Answer(string method, string path, string body)
         {
+            if (method == "POST" && path == "/api/v1/notifications")
+            {
+                Console.WriteLine("notification: " + body);
+                Notifications.Add(JObject.Parse(body));
+                return new JObject { ["id"] = Guid.NewGuid().ToString(), ["recipients"] = 1 }.ToString();
+            }
+            if (!path.EndsWith(".json"))
+            {
+                throw new KeyNotFoundException("no such endpoint: " + path);
+            }
             var keys = path.Substring(0, path.Length - ".json".Length).Split('/', StringSplitOptions.RemoveEmptyEntries);
             var parent = tree;
             foreach (var key in keys.SkipLast(1))

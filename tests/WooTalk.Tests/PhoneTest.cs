@@ -20,6 +20,7 @@ namespace WooTalk.Tests
     /// </summary>
     public abstract class PhoneTest
     {
+        protected readonly CloudServer.CloudServer server;
         protected readonly string serverUrl;
         protected readonly string propertiesFile = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json");
         protected readonly ConcurrentQueue<string> printed = new ConcurrentQueue<string>();
@@ -32,9 +33,10 @@ namespace WooTalk.Tests
             listener.Start();
             var port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
-            new CloudServer.CloudServer(port);
+            server = new CloudServer.CloudServer(port);
             serverUrl = $"http://127.0.0.1:{port}/";
             Environment.SetEnvironmentVariable("FIREBASE_DATABASE_EMULATOR_HOST", $"127.0.0.1:{port}");
+            Environment.SetEnvironmentVariable("ONESIGNAL_API_URL", serverUrl + "api/v1/notifications");
             StartPhone();
         }
 
