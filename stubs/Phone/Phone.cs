@@ -7,7 +7,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Text;
 using System.Threading;
@@ -299,25 +298,9 @@ namespace Phone
             mainQueue.Add(action);
         }
 
-        public void StartTimer(TimeSpan interval, Func<bool> callback)
-        {
-            Task.Run(async () =>
-            {
-                do
-                {
-                    await Task.Delay(interval);
-                } while (callback());
-            });
-        }
-
         public Assembly[] GetAssemblies()
         {
             return AppDomain.CurrentDomain.GetAssemblies();
-        }
-
-        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken)
-        {
-            return new HttpClient().GetStreamAsync(uri, cancellationToken);
         }
 
         public string RuntimePlatform => "Phone";
@@ -334,12 +317,11 @@ namespace Phone
             return Color.Default;
         }
 
-        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint)
-        {
-            return new SizeRequest(new Size(widthConstraint, 20));
-        }
-
-        // No animations, isolated storage, hashing or quitting are asked of the phone.
+        // No timers, downloads, measuring, animations, isolated storage, hashing or quitting are
+        // asked of the phone.
+        public void StartTimer(TimeSpan interval, Func<bool> callback) => throw new NotSupportedException();
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
+        public SizeRequest GetNativeSize(VisualElement view, double widthConstraint, double heightConstraint) => throw new NotSupportedException();
         public Ticker CreateTicker() => throw new NotSupportedException();
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
         public string GetHash(string input) => throw new NotSupportedException();
