@@ -45,6 +45,8 @@ namespace WooTalk.ViewModel
             sendCommand = new Command(sendcmd);
             firebase = new FirebaseClient("https://chat-db.example/");
              roomid = p_roomid;
+            readMessage();
+            c = 1;
 
         }
 

@@ -113,7 +113,16 @@ namespace WooTalk.ViewModel
             cancelflag = false;
             startbtn_visible_flag = false;
             connecting_flag = true;
-           SearchRooms();
+            try
+            {
+                await SearchRooms();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Error:" + ex.ToString());
+                connecting_flag = false;
+                startbtn_visible_flag = true;
+            }
 
         }
 
@@ -156,7 +165,7 @@ namespace WooTalk.ViewModel
             sendNotification();
             Chats ch = new Chats();
 
-            var rooms = (await firebase.Child("Rooms").OnceAsync<Rooms>()).Where(a => a.Object.Status.ToString() == "Open")
+            var rooms = (await firebase.Child("Rooms").OnceAsync<Rooms>()).Where(a => a.Object.Status.ToString() == "Open" && a.Object.User1 != Application.Current.Properties["curr_user_GUID"].ToString())
                                   .Select(item => new Rooms()
                                   {
                                       RoomID = item.Object.RoomID,

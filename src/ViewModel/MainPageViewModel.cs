@@ -166,11 +166,11 @@ namespace WooTalk.ViewModel
                    
 
                     // With no stored name, this login registers a new user record. Later logins
-                    // only overwrite the stored name. CreateUser is not awaited, so the page can
-                    // change before the record is posted, and its errors do not reach this catch.
+                    // only overwrite the stored name. CreateUser is awaited, so a failed post
+                    // reaches this catch and the page stays.
                     if (!Application.Current.Properties.ContainsKey("curr_user"))
                     {
-                        CreateUser();
+                        await CreateUser();
 
                     }
                     else
@@ -304,10 +304,11 @@ namespace WooTalk.ViewModel
             List<Rooms> openrooms =new List<Rooms>();
            
 
-            // This reads every room and keeps only those whose Status is "Open".
+            // This reads every room and keeps only those whose Status is "Open" and that another
+            // user opened.
             var rooms = (await firebase
               .Child("Rooms")
-              .OnceAsync<Rooms>()).Where(a => a.Object.Status.ToString() == "Open").Select(item => new Rooms
+              .OnceAsync<Rooms>()).Where(a => a.Object.Status.ToString() == "Open" && a.Object.User1 != Application.Current.Properties["curr_user_GUID"].ToString()).Select(item => new Rooms
               {
                   RoomID = item.Object.RoomID,
                   Status = item.Object.Status,
@@ -346,9 +347,8 @@ namespace WooTalk.ViewModel
             }
             else
             {
-             // With no open room, the caller opens a new one as User1. This is not awaited, so
-             // SearchRooms returns before the room is posted.
-             RoomCreation();
+             // With no open room, the caller opens a new one as User1.
+             await RoomCreation();
             }
            
           

@@ -30,6 +30,28 @@ namespace WooTalk.Tests
         }
 
         [Fact]
+        public void SearchPassesOverItsOwnOpenRoom()
+        {
+            LogIn("Alice");
+            Send(HttpMethod.Post, "Rooms", new { RoomID = Guid.NewGuid(), Status = "Open", User1 = MyId, User2 = "" });
+            phone.Do("tap Start");
+            WaitFor(() => Rooms().Count == 2);
+            Assert.All(Rooms().Properties(), room => Assert.Equal("Open", (string)room.Value["Status"]));
+            Assert.Contains("Connecting...", phone.Screen());
+        }
+
+        [Fact]
+        public void SearchEndsWhenItsRoomIsGone()
+        {
+            LogIn("Alice");
+            phone.Do("tap Start");
+            WaitFor(() => Rooms().Count == 1);
+            Send(HttpMethod.Delete, "Rooms/" + Rooms().Properties().Single().Name);
+            WaitForScreen("[Start]");
+            Assert.DoesNotContain("Connecting...", phone.Screen());
+        }
+
+        [Fact]
         public void SearchJoinsAnOpenRoom()
         {
             var key = JoinOpenRoom();
@@ -54,18 +76,17 @@ namespace WooTalk.Tests
         public void ChatPostsMessagesAndListsBothSides()
         {
             var key = JoinOpenRoom();
+            Send(HttpMethod.Post, $"Rooms/{key}/Chats", new { user = "Bob", message = "hi", date_time = "now" });
+            WaitForScreen("\n hi\n");
+
             phone.Do("tap send");
             phone.Do("type 1 hello");
             phone.Do("tap send");
-            WaitFor(() => Read($"Rooms/{key}/Chats") is JObject chats && chats.Count == 1);
-            var mine = ((JObject)Read($"Rooms/{key}/Chats")).Properties().Single().Value;
-            Assert.Equal("Alice", (string)mine["user"]);
+            WaitFor(() => Read($"Rooms/{key}/Chats") is JObject chats && chats.Count == 2);
+            var mine = ((JObject)Read($"Rooms/{key}/Chats")).Properties().Single(chat => (string)chat.Value["user"] == "Alice").Value;
             Assert.Equal("hello", (string)mine["message"]);
             Assert.False(string.IsNullOrEmpty((string)mine["date_time"]));
-
-            Send(HttpMethod.Post, $"Rooms/{key}/Chats", new { user = "Bob", message = "hi", date_time = "now" });
-            WaitForScreen("\n hi\n");
-            Assert.Contains("\n" + new string(' ', 22) + "hello\n", phone.Screen());
+            WaitForScreen("\n" + new string(' ', 22) + "hello\n");
         }
 
         [Fact]
@@ -124,10 +145,15 @@ namespace WooTalk.Tests
             Assert.Equal("Open", (string)Rooms()[key]["Status"]);
             Assert.Equal(MyId, (string)Rooms()[key]["User1"]);
 
+            // A second search by the same user opens another room instead of joining his own.
+            viewModel.SearchRooms().Wait();
+            WaitFor(() => Rooms().Count == 2);
+            Assert.Equal("Open", (string)Rooms()[key]["Status"]);
+
             Application.Current.Properties["curr_user_GUID"] = "partner";
             viewModel.SearchRooms().Wait();
-            Assert.Equal("Closed", (string)Rooms()[key]["Status"]);
-            Assert.Equal("partner", (string)Rooms()[key]["User2"]);
+            var joined = Rooms().Properties().Single(room => (string)room.Value["Status"] == "Closed").Value;
+            Assert.Equal("partner", (string)joined["User2"]);
         }
     }
 }
