@@ -138,7 +138,7 @@ namespace WooTalk.ViewModel
                 {
                     
                     Application.Current.Properties["curr_user"] = txt_username;
-                    Application.Current.Properties["curr_user_gender"] = txt_gender.ToString();
+                    Application.Current.Properties["curr_user_gender"] = txt_gender;
                     Application.Current.MainPage.DisplayAlert("Success", "Username saved successfully", "Ok");
 
                 }
@@ -175,7 +175,7 @@ namespace WooTalk.ViewModel
                     }
                     else
                     {
-                        Application.Current.Properties["curr_user"] = txt_username.ToString();
+                        Application.Current.Properties["curr_user"] = txt_username;
                     }
 
                     System.Console.WriteLine("Usrename:" + txt_username);
@@ -243,7 +243,7 @@ namespace WooTalk.ViewModel
         {
             Person p = new Person();
             Application.Current.Properties["curr_user"] = txt_username;
-            Application.Current.Properties["curr_user_gender"] = txt_gender.ToString();
+            Application.Current.Properties["curr_user_gender"] = txt_gender;
             p.Name = Application.Current.Properties["curr_user"].ToString();
             p.Gender = Application.Current.Properties["curr_user_gender"].ToString();
             // The GUID is the user's identity for rooms. RoomCreation and SearchRooms read
@@ -251,7 +251,7 @@ namespace WooTalk.ViewModel
             p.Id = System.Guid.NewGuid();
             Application.Current.Properties["curr_user_GUID"] = p.Id;
             p.Status = "O";
-            var result = await firebase
+            await firebase
             .Child("Users")
             .PostAsync(JsonConvert.SerializeObject(p), true);
 
@@ -283,14 +283,14 @@ namespace WooTalk.ViewModel
         /// <returns></returns>
         public async Task RoomCreation()
         {
-            Rooms p = new Rooms();
-            p.RoomID = System.Guid.NewGuid();
+            Rooms room = new Rooms();
+            room.RoomID = System.Guid.NewGuid();
             // A new room is "Open" with only User1 set. User2 stays empty until another user joins
             // it through SearchRooms.
-            p.Status = "Open";
-            p.User1 = (Application.Current.Properties["curr_user_GUID"]).ToString();
-            p.User2 = "";
-            var result = await firebase.Child("Rooms").PostAsync(JsonConvert.SerializeObject(p), true);
+            room.Status = "Open";
+            room.User1 = Application.Current.Properties["curr_user_GUID"].ToString();
+            room.User2 = "";
+            await firebase.Child("Rooms").PostAsync(JsonConvert.SerializeObject(room), true);
 
         }
 
@@ -300,13 +300,9 @@ namespace WooTalk.ViewModel
         /// <returns></returns>
         public async Task SearchRooms()
         {
-            Chats chat = new Chats();
-            List<Rooms> openrooms =new List<Rooms>();
-           
-
             // This reads every room and keeps only those whose Status is "Open" and that another
             // user opened.
-            var rooms = (await firebase
+            List<Rooms> openrooms = (await firebase
               .Child("Rooms")
               .OnceAsync<Rooms>()).Where(a => a.Object.Status.ToString() == "Open" && a.Object.User1 != Application.Current.Properties["curr_user_GUID"].ToString()).Select(item => new Rooms
               {
@@ -315,7 +311,6 @@ namespace WooTalk.ViewModel
                   User1 = item.Object.User1,
                   User2 = item.Object.User2
               }).ToList();
-            openrooms= rooms;
             if(openrooms.Count!=0) 
             {
                 Random rnd = new Random();
@@ -330,18 +325,18 @@ namespace WooTalk.ViewModel
                 room_id = openrooms[random_room].RoomID.ToString();
                 // The projected list drops the database key, so the Rooms node is read again to
                 // find the chosen room's key for the update.
-                var dinos = (await firebase.Child("Rooms").OnceAsync<Rooms>()).Where(a => a.Object.RoomID.ToString() == room_id).FirstOrDefault();
+                var toUpdateStatus = (await firebase.Child("Rooms").OnceAsync<Rooms>()).Where(a => a.Object.RoomID.ToString() == room_id).FirstOrDefault();
             
-                System.Console.WriteLine("Allocated Room ID" + dinos.Object.RoomID.ToString());
+                System.Console.WriteLine("Allocated Room ID" + toUpdateStatus.Object.RoomID.ToString());
               
 
                 // Joining sets the room to "Closed" and makes the caller User2. PutAsync replaces
                 // the whole record under that key.
-                dinos.Object.Status = "Closed";
-                dinos.Object.User2 = (Application.Current.Properties["curr_user_GUID"]).ToString();
+                toUpdateStatus.Object.Status = "Closed";
+                toUpdateStatus.Object.User2 = Application.Current.Properties["curr_user_GUID"].ToString();
                 await firebase.Child("Rooms")
-                      .Child(dinos.Key)
-                      .PutAsync(dinos.Object);
+                      .Child(toUpdateStatus.Key)
+                      .PutAsync(toUpdateStatus.Object);
 
 
             }
