@@ -28,7 +28,7 @@ namespace WooTalk.ViewModel
         }
         private FirebaseClient firebase;
         public ICommand sendCommand { get; set; }
-        private int c = 0;
+        private int reading_started = 0;
         private string _txtmessage = "";
         public String roomid = "";
         public string txtmessage
@@ -46,7 +46,7 @@ namespace WooTalk.ViewModel
             firebase = new FirebaseClient("https://chat-db.example/");
              roomid = p_roomid;
             readMessage();
-            c = 1;
+            reading_started = 1;
 
         }
 
@@ -58,19 +58,18 @@ namespace WooTalk.ViewModel
                 if (!txtmessage.Equals(""))
                 {
                     Chats ch = new Chats();
-                    DateTime thisDay = DateTime.Now;
                     ch.user = Application.Current.Properties["curr_user"].ToString();
                     ch.message = txtmessage;
-                    ch.date_time = thisDay.ToString();
+                    ch.date_time = DateTime.Now.ToString();
 
                     var myroom = (await firebase.Child("Rooms").OnceAsync<Rooms>()).Where(a => a.Object.RoomID.ToString() == roomid).FirstOrDefault();
                     myroom.Object.Chats = ch;
 
-                    var postposts = await firebase.Child("Rooms").Child(myroom.Key).Child("Chats").PostAsync(JsonConvert.SerializeObject(ch));
+                    await firebase.Child("Rooms").Child(myroom.Key).Child("Chats").PostAsync(JsonConvert.SerializeObject(ch));
 
                     txtmessage = "";
-                    if (c == 0) { readMessage(); };
-                    c = 1;
+                    if (reading_started == 0) { readMessage(); }
+                    reading_started = 1;
                 }
             }
             catch (Exception)

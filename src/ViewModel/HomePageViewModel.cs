@@ -163,9 +163,8 @@ namespace WooTalk.ViewModel
         public async Task SearchRooms()
         {
             sendNotification();
-            Chats ch = new Chats();
 
-            var rooms = (await firebase.Child("Rooms").OnceAsync<Rooms>()).Where(a => a.Object.Status.ToString() == "Open" && a.Object.User1 != Application.Current.Properties["curr_user_GUID"].ToString())
+            List<Rooms> roomList = (await firebase.Child("Rooms").OnceAsync<Rooms>()).Where(a => a.Object.Status.ToString() == "Open" && a.Object.User1 != Application.Current.Properties["curr_user_GUID"].ToString())
                                   .Select(item => new Rooms()
                                   {
                                       RoomID = item.Object.RoomID,
@@ -174,8 +173,6 @@ namespace WooTalk.ViewModel
                                       User2 = item.Object.User2
                                   }).ToList();
 
-            List<Rooms> roomList = new List<Rooms>();
-            roomList = rooms;
             if (roomList.Count != 0)
             {
                 Random rnd = new Random();
@@ -187,7 +184,7 @@ namespace WooTalk.ViewModel
                 Console.WriteLine("Room ID" + roomList[random_room].RoomID.ToString());
                 room_id = roomList[random_room].RoomID.ToString();
 
-                var toUpdateStatus = (await firebase.Child("Rooms").OnceAsync<Rooms>()).Where(a => a.Object.RoomID.ToString() == room_id).FirstOrDefault(); ;
+                var toUpdateStatus = (await firebase.Child("Rooms").OnceAsync<Rooms>()).Where(a => a.Object.RoomID.ToString() == room_id).FirstOrDefault();
                 Console.WriteLine("Allocated Room ID" + toUpdateStatus.Object.RoomID.ToString());
                 toUpdateStatus.Object.Status = "Closed";
                 toUpdateStatus.Object.User2 = Application.Current.Properties["curr_user_GUID"].ToString();
@@ -202,14 +199,14 @@ namespace WooTalk.ViewModel
             {
                 await RoomCreation();
                 //Polling to check
-                string c;
+                string second_user;
                 do
                 {
                     var refresh = (await firebase.Child("Rooms").OnceAsync<Rooms>()).Where(a => a.Object.RoomID.ToString() == room_id).FirstOrDefault();
                     Console.WriteLine("Second User:" + refresh.Object.User2);
-                    c = refresh.Object.User2.ToString();
+                    second_user = refresh.Object.User2.ToString();
                     room_id = refresh.Object.RoomID.ToString();
-                } while (cancelflag != true && (c.Equals("") || c.Equals(null)));
+                } while (cancelflag != true && (second_user.Equals("") || second_user.Equals(null)));
                 if (cancelflag!=true)
                 {
                     cancelflag = false;
