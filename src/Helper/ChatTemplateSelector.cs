@@ -49,7 +49,7 @@ namespace WooTalk.Helper
         {
             // This requires "curr_user" in Properties. The lookup throws when it was never saved,
             // and it runs for every item shown.
-            var currentUserWeb = Application.Current.Properties["curr_user"].ToString();
+            var currentUser = Application.Current.Properties["curr_user"].ToString();
             var messageVm = item as Chats;
             if (messageVm == null)
             {
@@ -59,7 +59,7 @@ namespace WooTalk.Helper
 
             // Sides are decided by name alone. Any message whose user equals the stored name is
             // drawn as outgoing, including one from a different user with the same name.
-            return messageVm.user.ToString() != currentUserWeb.ToString() ? incomingDataTemplate : outgoingDataTemplate;
+            return messageVm.user.ToString() != currentUser ? incomingDataTemplate : outgoingDataTemplate;
         }
     }
 }
