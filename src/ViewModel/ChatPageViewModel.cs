@@ -28,7 +28,6 @@ namespace WooTalk.ViewModel
         }
         private FirebaseClient firebase;
         public ICommand sendCommand { get; set; }
-        private int reading_started = 0;
         private string _txtmessage = "";
         public String roomid = "";
         public string txtmessage
@@ -46,7 +45,6 @@ namespace WooTalk.ViewModel
             firebase = new FirebaseClient("https://chat-db.example/");
              roomid = p_roomid;
             readMessage();
-            reading_started = 1;
 
         }
 
@@ -68,8 +66,6 @@ namespace WooTalk.ViewModel
                     await firebase.Child("Rooms").Child(myroom.Key).Child("Chats").PostAsync(JsonConvert.SerializeObject(ch));
 
                     txtmessage = "";
-                    if (reading_started == 0) { readMessage(); }
-                    reading_started = 1;
                 }
             }
             catch (Exception)
